@@ -29,7 +29,7 @@ namespace CheckExeIsRunning
         {
             if (!IsHostRunning())
             {
-                Process.Start(path + @"\DigidownHost.exe");
+                Process.Start(path + @"\VeldelixHost.exe");
                 // The tool exits right after starting the host. When the host is already running,
                 // Main simply returns.
                 Environment.Exit(0);
@@ -44,7 +44,7 @@ namespace CheckExeIsRunning
                 System.Threading.Thread.Sleep(1000);
                 if (!IsOldHostRunning())
                 {
-                    Process.Start(path + @"\Digidown Host.exe");
+                    Process.Start(path + @"\Veldelix Host.exe");
                     Environment.Exit(0);
                 }
             }
