@@ -14,9 +14,9 @@ namespace CheckExeIsRunning
             // beside it.
             string path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             // False means the new host and true means the old one.
-            bool typeOfHost = GetHostType(path);
+            bool isOldHost = GetHostType(path);
 
-            if (!typeOfHost)
+            if (!isOldHost)
             {
                 CheckNewHostIsRunning(path);
             }
