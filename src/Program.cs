@@ -27,7 +27,7 @@ namespace CheckExeIsRunning
         }
         private static void CheckNewHostIsRunning(string path)
         {
-            if (!IsHostRunning())
+            if (!IsNewHostRunning())
             {
                 Process.Start(path + @"\VeldelixHost.exe");
                 // The tool exits right after starting the host. When the host is already running,
@@ -64,7 +64,7 @@ namespace CheckExeIsRunning
                 return returnValue;
             
         }
-        private static bool IsHostRunning()
+        private static bool IsNewHostRunning()
         {
             // GetProcessesByName takes the process name without the ".exe" extension. Any number
             // of matches counts as running.
