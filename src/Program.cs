@@ -68,8 +68,8 @@ namespace CheckExeIsRunning
         {
             // GetProcessesByName takes the process name without the ".exe" extension. Any number
             // of matches counts as running.
-            Process[] process = Process.GetProcessesByName("VeldelixHost");
-            if (process.Length == 0)
+            Process[] processes = Process.GetProcessesByName("VeldelixHost");
+            if (processes.Length == 0)
             {
                 return false;
             }
@@ -77,8 +77,8 @@ namespace CheckExeIsRunning
         }
         private static bool IsOldHostRunning()
         {
-            Process[] process = Process.GetProcessesByName("Veldelix Host");
-            if (process.Length == 0)
+            Process[] processes = Process.GetProcessesByName("Veldelix Host");
+            if (processes.Length == 0)
             {
                 return false;
             }
