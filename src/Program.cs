@@ -60,9 +60,7 @@ namespace CheckExeIsRunning
             {
                 returnValue = false;
             }
-            
-                return returnValue;
-            
+            return returnValue;
         }
         private static bool IsNewHostRunning()
         {
